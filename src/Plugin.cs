@@ -87,10 +87,8 @@ namespace DungeonSizeLimiter
                 Log.LogInfo($"  [+] Two-Handed Ladder & HL1 Auto-Climbing: {(Configuration.EnableTwoHandedLadders.Value ? "ENABLED" : "DISABLED")}");
                 Log.LogInfo($"  [+] WiderShip + 2StoryShip + ShipWindows Terminal Unfreeze: {(Configuration.EnableWiderShipCompatibility.Value ? "ENABLED" : "DISABLED")}");
                 Log.LogInfo($"  [+] 55-Moon CrackedTerminal & Scrollbar Fix: {(Configuration.FixAllMoonsInTerminal.Value ? "ENABLED" : "DISABLED")}");
-                // These two lines print ACTIVE regardless of their config entries, unlike the
-                // lines above, which reflect each toggle.
-                Log.LogInfo("  [+] Natural Moon Prices & Team-Wipe Locker Protection: ACTIVE");
-                Log.LogInfo("  [+] Universal Scrap (265+) & Monster (138+) Dynamic Pools: ACTIVE");
+                Log.LogInfo($"  [+] Natural Moon Prices & Team-Wipe Locker Protection: {(Configuration.RestoreNaturalMoonPrices.Value && Configuration.KeepLockerItemsOnTeamWipe.Value ? "ENABLED" : "DISABLED")}");
+                Log.LogInfo($"  [+] Universal Scrap (265+) & Monster (138+) Dynamic Pools: {(Configuration.EnableAllScrapOnAllMoons.Value && Configuration.EnableAllMonstersOnAllMoons.Value ? "ENABLED" : "DISABLED")}");
                 Log.LogInfo("================================================================================");
             }
             catch (System.Exception ex)

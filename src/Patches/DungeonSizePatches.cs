@@ -140,6 +140,9 @@ namespace DungeonSizeLimiter.Patches
         {
             try
             {
+                // A new floor means a new level, so the radar's cached entrance belongs to the last one.
+                Radar.EntranceManager.Clear();
+
                 if (__instance == null || __instance.currentLevel == null)
                 {
                     return;
@@ -152,12 +155,19 @@ namespace DungeonSizeLimiter.Patches
                 float baseSize = Mathf.Max(__instance.currentLevel.factorySizeMultiplier, 0.05f);
                 float finalSize = baseSize * __instance.mapSizeMultiplier;
                 float maxAllowed = Configuration.MaxDungeonSizeMultiplier.Value;
+                float minAllowed = Configuration.MinDungeonSizeMultiplier.Value;
 
                 if (finalSize > maxAllowed)
                 {
                     float oldMult = __instance.mapSizeMultiplier;
                     __instance.mapSizeMultiplier = maxAllowed / baseSize;
                     Plugin.Log?.LogInfo($"[DungeonSizeLimiter] Clamped {__instance.currentLevel.PlanetName} dungeon multiplier: {finalSize:F2} -> {maxAllowed:F2} (mapSizeMultiplier: {oldMult:F2} -> {__instance.mapSizeMultiplier:F2})");
+                }
+                else if (finalSize < minAllowed)
+                {
+                    float oldMult = __instance.mapSizeMultiplier;
+                    __instance.mapSizeMultiplier = minAllowed / baseSize;
+                    Plugin.Log?.LogInfo($"[DungeonSizeLimiter] Raised {__instance.currentLevel.PlanetName} dungeon multiplier: {finalSize:F2} -> {minAllowed:F2} (mapSizeMultiplier: {oldMult:F2} -> {__instance.mapSizeMultiplier:F2})");
                 }
             }
             catch (Exception ex)

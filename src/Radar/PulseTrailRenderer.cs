@@ -41,6 +41,7 @@ namespace DungeonSizeLimiter.Radar
         private float lastTriggerTime = -1.0f;
 
         private Vector3 currentEntranceBasePos = Vector3.zero;
+        private Vector3 pulseDoorPosition = Vector3.zero;
         private float normalizedIconScale = 1.0f;
 
         /// <summary>
@@ -285,6 +286,7 @@ namespace DungeonSizeLimiter.Radar
                 entranceBeacon.SetActive(true);
             }
 
+            pulseDoorPosition = entrancePosBase;
             pulseStartTime = Time.time;
             isPulsing = true;
 
@@ -472,9 +474,8 @@ namespace DungeonSizeLimiter.Radar
             // 2) Live distance in the toast
             if (toastBodyText != null && EntranceManager.HasValidEntrance)
             {
-                // The live distance is to the manager's main entrance position rather than the
-                // door chosen when the pulse started, so the two can differ.
-                float remainingDist = Vector3.Distance(playerPos, EntranceManager.MainEntrancePosition);
+                // The live distance is to the door chosen when the pulse started.
+                float remainingDist = Vector3.Distance(playerPos, pulseDoorPosition);
                 toastBodyText.text = $"Main Entrance: {Mathf.RoundToInt(remainingDist)}m";
             }
 
