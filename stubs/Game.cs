@@ -21,10 +21,10 @@ namespace DunGen
     public class DungeonGenerator
     {
         public float LengthMultiplier = 1f;
-        public int GenerationCount;
 
+        /// <summary>DunGen lays out the tiles here; the stand-in lays out none.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Generate() => GenerationCount++;
+        public void Generate() { }
     }
 }
 
