@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using BepInEx.Configuration;
 using GameNetcodeStuff;
 using HarmonyLib;
 using UnityEngine;
@@ -24,24 +23,23 @@ namespace DungeonSizeLimiter.Patches
             MethodInfo terminalStart = AccessTools.Method(typeof(Terminal), "Start");
             MethodInfo loadNewLevel = AccessTools.Method(typeof(RoundManager), "LoadNewLevel");
 
-            TryPatch(harmony, Configuration.FixAllMoonsInTerminal, terminalStart, null, Fix(nameof(Terminal_Start_FixRoutes_Postfix)));
+            TryPatch(harmony, nameof(Configuration.FixAllMoonsInTerminal), Configuration.FixAllMoonsInTerminal.Value, terminalStart, null, Fix(nameof(Terminal_Start_FixRoutes_Postfix)));
             // The prices are read before every other Start patch and put back after all of them.
-            TryPatch(harmony, Configuration.RestoreNaturalMoonPrices, terminalStart,
+            TryPatch(harmony, nameof(Configuration.RestoreNaturalMoonPrices), Configuration.RestoreNaturalMoonPrices.Value, terminalStart,
                 Fix(nameof(Terminal_Start_RecordPrices_Prefix), Priority.First), Fix(nameof(Terminal_Start_RestorePrices_Postfix), Priority.Last));
-            TryPatch(harmony, Configuration.EnableAllScrapOnAllMoons, loadNewLevel, Fix(nameof(RoundManager_LoadNewLevel_Scrap_Prefix)), null);
-            TryPatch(harmony, Configuration.EnableAllMonstersOnAllMoons, loadNewLevel, Fix(nameof(RoundManager_LoadNewLevel_Monsters_Prefix)), null);
-            TryPatch(harmony, Configuration.KeepLockerItemsOnTeamWipe, AccessTools.Method(typeof(RoundManager), "DespawnPropsAtEndOfRound"),
+            TryPatch(harmony, nameof(Configuration.EnableAllScrapOnAllMoons), Configuration.EnableAllScrapOnAllMoons.Value, loadNewLevel, Fix(nameof(RoundManager_LoadNewLevel_Scrap_Prefix)), null);
+            TryPatch(harmony, nameof(Configuration.EnableAllMonstersOnAllMoons), Configuration.EnableAllMonstersOnAllMoons.Value, loadNewLevel, Fix(nameof(RoundManager_LoadNewLevel_Monsters_Prefix)), null);
+            TryPatch(harmony, nameof(Configuration.KeepLockerItemsOnTeamWipe), Configuration.KeepLockerItemsOnTeamWipe.Value, AccessTools.Method(typeof(RoundManager), "DespawnPropsAtEndOfRound"),
                 Fix(nameof(RoundManager_DespawnProps_Prefix)), Fix(nameof(RoundManager_DespawnProps_Postfix)));
-            TryPatch(harmony, Configuration.HealToFullInOrbit, AccessTools.Method(typeof(StartOfRound), "SetShipReadyToLand"),
+            TryPatch(harmony, nameof(Configuration.HealToFullInOrbit), Configuration.HealToFullInOrbit.Value, AccessTools.Method(typeof(StartOfRound), "SetShipReadyToLand"),
                 null, Fix(nameof(StartOfRound_SetShipReadyToLand_Postfix)));
         }
 
         private static HarmonyMethod Fix(string name, int priority = -1) => new HarmonyMethod(AccessTools.Method(typeof(ModpackFixes), name), priority);
 
-        private static void TryPatch(Harmony harmony, ConfigEntry<bool> setting, MethodInfo target, HarmonyMethod? prefix, HarmonyMethod? postfix)
+        private static void TryPatch(Harmony harmony, string fix, bool enabled, MethodInfo target, HarmonyMethod? prefix, HarmonyMethod? postfix)
         {
-            string fix = (prefix ?? postfix)!.method.Name;
-            if (!setting.Value)
+            if (!enabled)
             {
                 Plugin.Log?.LogInfo($"[ModpackFixes] {fix} is turned off; not applied.");
                 return;
