@@ -149,3 +149,20 @@ public static class Host
         }
     }
 }
+
+/// <summary>Patches that other add-ons of a modpack put on the game.</summary>
+public static class OtherAddOns
+{
+    /// <summary>A free-moons add-on's Start patch: every route and its confirm node cost nothing.</summary>
+    public static void FreeMoons(Terminal __instance)
+    {
+        foreach (CompatibleNoun route in __instance.terminalNodes.allKeywords.SelectMany(k => k.compatibleNouns))
+        {
+            route.result.itemCost = 0;
+            route.result.terminalOptions[0].result.itemCost = 0;
+        }
+    }
+
+    /// <summary>A prefix that breaks the method it patches.</summary>
+    public static void Broken() => throw new System.InvalidOperationException("broken by another add-on");
+}

@@ -24,8 +24,8 @@ static class Program
         Chainloader.PluginInfos["mborsh.WiderShipMod"] = new PluginInfo();
         Host.LoadPlugin(typeof(Plugin).Assembly);
         Harmony addOns = new Harmony("example.addons");
-        addOns.Patch(AccessTools.Method(typeof(Terminal), "Start"), postfix: new HarmonyMethod(typeof(Program), nameof(FreeMoons)));
-        addOns.Patch(AccessTools.Method(typeof(Terminal), "QuitTerminal"), prefix: new HarmonyMethod(typeof(Program), nameof(BrokenQuitTerminal)));
+        addOns.Patch(AccessTools.Method(typeof(Terminal), "Start"), postfix: new HarmonyMethod(typeof(OtherAddOns), nameof(OtherAddOns.FreeMoons)));
+        addOns.Patch(AccessTools.Method(typeof(Terminal), "QuitTerminal"), prefix: new HarmonyMethod(typeof(OtherAddOns), nameof(OtherAddOns.Broken)));
         string cfg = Path.Combine("BepInEx", "config", Plugin.PLUGIN_GUID + ".cfg");
         Show($"{Path.GetFullPath(cfg)} holds {File.ReadAllLines(cfg).Count(l => l.Contains(" = "))} settings");
         Show($"Unity's log handler is now {Debug.unityLogger.logHandler.GetType().Name}; {Plugin.HarmonyInstance.GetPatchedMethods().Count()} methods patched; radar renderer {(PulseTrailRenderer.Instance != null ? "created" : "not created")}");
@@ -132,17 +132,4 @@ static class Program
     static CanvasGroup Toast() => GameObject.Find("GuidedCompany_BottomRightToast").GetComponent<CanvasGroup>();
     static TextMeshProUGUI ToastBody() => GameObject.Find("ToastBody").GetComponent<TextMeshProUGUI>();
     static string Names(List<SpawnableEnemyWithRarity> list) => string.Join(", ", list.Select(e => $"{e.enemyType.enemyName} {e.rarity}"));
-
-    /// <summary>A free-moons add-on's Start patch.</summary>
-    static void FreeMoons(Terminal __instance)
-    {
-        foreach (CompatibleNoun route in __instance.terminalNodes.allKeywords.SelectMany(k => k.compatibleNouns))
-        {
-            route.result.itemCost = 0;
-            foreach (CompatibleNoun option in route.result.terminalOptions) option.result.itemCost = 0;
-        }
-    }
-
-    /// <summary>Another add-on's patch that breaks QuitTerminal.</summary>
-    static void BrokenQuitTerminal() => throw new InvalidOperationException("a wider-ship add-on failed to move the terminal");
 }

@@ -19,22 +19,13 @@ public class ModpackTests : World
         Assert.Equal(1, S.PricedRoute.terminalOptions[0].result.buyRerouteToMoon);
     }
 
-    private static void FreeMoons(Terminal __instance)
-    {
-        foreach (CompatibleNoun route in __instance.terminalNodes.allKeywords.SelectMany(k => k.compatibleNouns))
-        {
-            route.result.itemCost = 0;
-            route.result.terminalOptions[0].result.itemCost = 0;
-        }
-    }
-
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
     public void RestoreNaturalMoonPrices_UndoesAnotherAddOnsStartPatch(bool on)
     {
         Load(Off("RestoreNaturalMoonPrices", on));
-        OtherAddOn.Patch(AccessTools.Method(typeof(Terminal), "Start"), postfix: new HarmonyMethod(typeof(ModpackTests), nameof(FreeMoons)));
+        OtherAddOn.Patch(AccessTools.Method(typeof(Terminal), "Start"), postfix: new HarmonyMethod(typeof(OtherAddOns), nameof(OtherAddOns.FreeMoons)));
         S.Terminal.Start();
 
         Assert.Equal(on ? 550 : 0, S.PricedRoute.itemCost);

@@ -42,9 +42,7 @@ public abstract class World
 
     /// <summary>Another add-on's patch that makes the method throw.</summary>
     protected void Break(Type type, string method) =>
-        OtherAddOn.Patch(AccessTools.Method(type, method), prefix: new HarmonyMethod(typeof(World), nameof(Broken)));
-
-    private static void Broken() => throw new InvalidOperationException("broken by another add-on");
+        OtherAddOn.Patch(AccessTools.Method(type, method), prefix: new HarmonyMethod(typeof(OtherAddOns), nameof(OtherAddOns.Broken)));
 
     /// <summary>The local player at the given place, facing along +z.</summary>
     protected void PlacePlayer(float x, float z)
