@@ -123,7 +123,7 @@ public static class Host
 
         TerminalNode cancel = new TerminalNode();
         s.PricedRoute = Route(550, new TerminalNode { buyRerouteToMoon = 1, itemCost = 550 }, cancel);
-        s.InvertedRoute = Route(0, cancel, new TerminalNode { buyRerouteToMoon = 2 });
+        s.InvertedRoute = Route(300, cancel, new TerminalNode { buyRerouteToMoon = 2, itemCost = 300 });
         s.Terminal = Add<Terminal>("Terminal", Vector3.zero);
         s.Terminal.terminalNodes = new TerminalNodesList();
         s.Terminal.terminalNodes.allKeywords.Add(new TerminalKeyword { word = "route", compatibleNouns = new[] { Noun("small", s.PricedRoute), Noun("empty", s.InvertedRoute) } });

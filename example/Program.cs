@@ -99,7 +99,7 @@ static class Program
 
         Console.WriteLine("== 10. modpack fixes");
         Show($"route with inverted confirm/deny: confirm now reroutes to moon {s.InvertedRoute.terminalOptions[0].result.buyRerouteToMoon}");
-        Show($"route price after a free-moons add-on set it to 0: {s.PricedRoute.itemCost}, confirm {s.PricedRoute.terminalOptions[0].result.itemCost}");
+        Show($"route price after a free-moons add-on set it to 0: {s.PricedRoute.itemCost}, confirm {s.PricedRoute.terminalOptions[0].result.itemCost}; inverted route {s.InvertedRoute.itemCost}, confirm {s.InvertedRoute.terminalOptions[0].result.itemCost}");
         s.Round.LoadNewLevel(3, s.EmptyMoon);
         Show($"{s.EmptyMoon.PlanetName} scrap: {string.Join(", ", s.EmptyMoon.spawnableScrap.Select(e => $"{e.spawnableItem.itemName} {e.rarity}"))}");
         Show($"{s.EmptyMoon.PlanetName} monsters: inside {Names(s.EmptyMoon.Enemies)}; outside {Names(s.EmptyMoon.OutsideEnemies)}; daytime {Names(s.EmptyMoon.DaytimeEnemies)}");

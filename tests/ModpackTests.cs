@@ -26,10 +26,11 @@ public class ModpackTests : World
     {
         Load(Off("RestoreNaturalMoonPrices", on));
         OtherAddOn.Patch(AccessTools.Method(typeof(Terminal), "Start"), postfix: new HarmonyMethod(typeof(OtherAddOns), nameof(OtherAddOns.FreeMoons)));
-        S.Terminal.Start();
+        S = Host.BuildScene();
 
         Assert.Equal(on ? 550 : 0, S.PricedRoute.itemCost);
         Assert.Equal(on ? 550 : 0, S.PricedRoute.terminalOptions[0].result.itemCost);
+        Assert.Equal(on ? 300 : 0, S.InvertedRoute.terminalOptions[0].result.itemCost);
     }
 
     [Theory]

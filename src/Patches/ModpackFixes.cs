@@ -14,7 +14,7 @@ namespace DungeonSizeLimiter.Patches
     /// </summary>
     public static class ModpackFixes
     {
-        /// <summary>The cost of each route and confirm node as it was before any add-on's Start patch ran.</summary>
+        /// <summary>The cost of each route node and the nodes under its options as it was before any add-on's Start patch ran.</summary>
         private static readonly Dictionary<TerminalNode, int> naturalPrices = new Dictionary<TerminalNode, int>();
         private static readonly List<GrabbableObject> hiddenLockerItems = new List<GrabbableObject>();
 
@@ -104,10 +104,9 @@ namespace DungeonSizeLimiter.Patches
                 foreach (CompatibleNoun route in RouteNouns(__instance))
                 {
                     naturalPrices[route.result] = route.result.itemCost;
-                    TerminalNode? confirm = Option(route.result, "confirm")?.result;
-                    if (confirm != null)
+                    foreach (CompatibleNoun option in (route.result.terminalOptions ?? new CompatibleNoun[0]).Where(o => o?.result != null))
                     {
-                        naturalPrices[confirm] = confirm.itemCost;
+                        naturalPrices[option.result] = option.result.itemCost;
                     }
                 }
             }
