@@ -376,7 +376,7 @@ namespace DungeonSizeLimiter.Radar
                     Vector3 sp = CatmullRom(p0, p1, p2, p3, t);
 
                     // Raycast-project the spline point onto the surface below
-                    if (Physics.Raycast(sp + Vector3.up * 4.0f, Vector3.down, out RaycastHit gHit, 8f, ~0, QueryTriggerInteraction.Ignore))
+                    if (Physics.Raycast(sp + Vector3.up * 4.0f, Vector3.down, out RaycastHit gHit, 8f, StartOfRound.Instance != null ? StartOfRound.Instance.collidersAndRoomMaskAndDefault : -1, QueryTriggerInteraction.Ignore))
                     {
                         sp.y = gHit.point.y + floorHeight;
                     }
@@ -479,9 +479,11 @@ namespace DungeonSizeLimiter.Radar
                 toastBodyText.text = $"Main Entrance: {Mathf.RoundToInt(remainingDist)}m";
             }
 
-            // 3) Fast fade-in, then linear decay to 0 at t = duration
+            // 3) Fast fade-in, then linear decay to 0 at t = duration, starting at 2 s or, for a
+            // shorter pulse, 0.5 s before its end
             float inAlpha = Mathf.Clamp01(elapsed / 0.25f);
-            float outAlpha = elapsed < 2.0f ? 1.0f : Mathf.Clamp01(1.0f - (elapsed - 2.0f) / Mathf.Max(0.5f, (duration - 2.0f)));
+            float fadeStart = Mathf.Min(2.0f, duration - 0.5f);
+            float outAlpha = elapsed < fadeStart ? 1.0f : Mathf.Clamp01(1.0f - (elapsed - fadeStart) / (duration - fadeStart));
             float alpha = inAlpha * outAlpha;
 
             SetAlpha(alpha);
