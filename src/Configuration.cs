@@ -10,7 +10,7 @@ namespace DungeonSizeLimiter
     public static class Configuration
     {
         // ==========================================
-        // 1. CORE DUNGEON SIZE LIMITING
+        // CORE DUNGEON SIZE LIMITING
         // ==========================================
         public static ConfigEntry<float> MaxDungeonSizeMultiplier { get; private set; } = null!;
         /// <summary>
@@ -23,7 +23,7 @@ namespace DungeonSizeLimiter
         public static ConfigEntry<bool> AccelerateStartupTypeCache { get; private set; } = null!;
 
         // ==========================================
-        // 2. MODPACK FIXES & TERMINAL INTEGRITY
+        // MODPACK FIXES & TERMINAL INTEGRITY
         // ==========================================
         public static ConfigEntry<bool> FixAllMoonsInTerminal { get; private set; } = null!;
         public static ConfigEntry<bool> RestoreNaturalMoonPrices { get; private set; } = null!;
@@ -33,7 +33,7 @@ namespace DungeonSizeLimiter
         public static ConfigEntry<bool> HealToFullInOrbit { get; private set; } = null!;
 
         // ==========================================
-        // 3. WIDER SHIP + 2STORY SHIP + SHIPWINDOWS COMPAT
+        // WIDER SHIP + 2STORY SHIP + SHIPWINDOWS COMPAT
         // ==========================================
         public static ConfigEntry<bool> EnableWiderShipCompatibility { get; private set; } = null!;
 
@@ -53,7 +53,7 @@ namespace DungeonSizeLimiter
         public static ConfigEntry<string> TargetMode { get; private set; } = null!;
 
         // ==========================================
-        // 4. TWO-HANDED LADDERS & HL1 CLIMBING
+        // TWO-HANDED LADDERS & HL1 CLIMBING
         // ==========================================
         public static ConfigEntry<bool> EnableTwoHandedLadders { get; private set; } = null!;
         public static ConfigEntry<bool> EnableAutoLadderClimb { get; private set; } = null!;

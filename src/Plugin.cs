@@ -63,13 +63,13 @@ namespace DungeonSizeLimiter
                     // patch sets follow, applied only if their target add-ons can be found.
                     HarmonyInstance.PatchAll();
 
-                    // 1. DAWNLIB fixes
+                    // MODPACK FIXES
                     ModpackFixes.TryApplyDynamicPatches(HarmonyInstance);
 
-                    // 2. WIDERSHIP + 2STORY + SHIPWINDOWS
+                    // WIDERSHIP + 2STORY + SHIPWINDOWS
                     WiderShipCompatPatches.TryApplyPatches(HarmonyInstance);
 
-                    // 3. PULSATING TRAIL & DISTANCE HUD INITIALIZATION
+                    // PULSATING TRAIL & DISTANCE HUD INITIALIZATION
                     if (Configuration.EnableEntranceRadar.Value)
                     {
                         // Created only when the radar is enabled at launch, so turning the option
