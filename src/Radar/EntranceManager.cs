@@ -223,12 +223,12 @@ namespace DungeonSizeLimiter.Radar
                 // receives scanner hits.
                 scanNodeObject.transform.position = MainEntrancePosition + Vector3.up * 1.5f;
 
-                int uiLayer = LayerMask.NameToLayer("ScanNode");
+                int scanNodeLayer = LayerMask.NameToLayer("ScanNode");
                 // NameToLayer returns -1 when the layer doesn't exist, and assigning -1 would
                 // throw, so the object stays on its default layer.
-                if (uiLayer != -1)
+                if (scanNodeLayer != -1)
                 {
-                    scanNodeObject.layer = uiLayer;
+                    scanNodeObject.layer = scanNodeLayer;
                 }
 
                 BoxCollider box = scanNodeObject.AddComponent<BoxCollider>();
@@ -253,7 +253,7 @@ namespace DungeonSizeLimiter.Radar
             }
         }
 
-        private static Sprite? fallbackReticleSprite = null;
+        private static Sprite? entranceIconSprite = null;
 
         /// <summary>
         /// Builds a 64×64 sprite once and caches it for all later calls. The texture is never
@@ -261,9 +261,9 @@ namespace DungeonSizeLimiter.Radar
         /// </summary>
         public static Sprite GetEntranceIconSprite()
         {
-            if (fallbackReticleSprite != null)
+            if (entranceIconSprite != null)
             {
-                return fallbackReticleSprite;
+                return entranceIconSprite;
             }
 
             int w = 64;
@@ -342,8 +342,8 @@ namespace DungeonSizeLimiter.Radar
 
             // 64 pixels per unit makes the sprite one world unit square, with its pivot at the
             // centre.
-            fallbackReticleSprite = Sprite.Create(tex, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f), 64.0f);
-            return fallbackReticleSprite;
+            entranceIconSprite = Sprite.Create(tex, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f), 64.0f);
+            return entranceIconSprite;
         }
     }
 }

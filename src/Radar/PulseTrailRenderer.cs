@@ -345,9 +345,9 @@ namespace DungeonSizeLimiter.Radar
                     float t = (float)i / steps;
                     Vector3 p = Vector3.Lerp(start, finalDoor, t);
                     // Without a round instance the ray tests every layer (-1).
-                    if (Physics.Raycast(p + Vector3.up * 15f, Vector3.down, out RaycastHit xHit, 40f, StartOfRound.Instance != null ? StartOfRound.Instance.collidersAndRoomMaskAndDefault : -1))
+                    if (Physics.Raycast(p + Vector3.up * 15f, Vector3.down, out RaycastHit groundHit, 40f, StartOfRound.Instance != null ? StartOfRound.Instance.collidersAndRoomMaskAndDefault : -1))
                     {
-                        p = xHit.point;
+                        p = groundHit.point;
                     }
                     rawWaypoints.Add(p);
                 }
